@@ -3,6 +3,8 @@ using SQLite.Net.Interop;
 using SQLite.Net.Platform.XamarinAndroid;
 using System;
 
+[assembly: Xamarin.Forms.Dependency(typeof(AppRest.Droid.Config))]
+
 namespace AppRest.Droid
 {
     /// <summary>

@@ -48,9 +48,10 @@ namespace AppRest.Regras
         /// </summary>
         public static clsDB_Mesa_Comanda CarregarRegistro(string sIdentificacao, string sLoja, Globais.optTipo_Operacao optTP_Operacao)
         {
-            // The comparison on Identificacao is exact, so case and spacing must match what was
-            // stored.
-            return Globais.conexaoSQLite.Table<clsDB_Mesa_Comanda>().FirstOrDefault(f => f.Loja == sLoja && (optTP_Operacao == Globais.optTipo_Operacao.Mesa ? f.ID_Tipo == 0 : f.ID_Tipo == 2) && f.Identificacao == sIdentificacao);
+            // The type is worked out before the query, which cannot hold a conditional. The
+            // comparison on Identificacao is exact, so case and spacing must match what was stored.
+            long iID_Tipo = (optTP_Operacao == Globais.optTipo_Operacao.optTP_Mesa ? 0 : 2);
+            return Globais.conexaoSQLite.Table<clsDB_Mesa_Comanda>().FirstOrDefault(f => f.Loja == sLoja && f.ID_Tipo == iID_Tipo && f.Identificacao == sIdentificacao);
         }
 
         /// <summary>

@@ -1174,7 +1174,7 @@ namespace AppRest.Regras
                     {
                         if (!String.IsNullOrEmpty(oMesa_Comanda.Identificacao))
                         {
-                            objDados = clsDB_Mesa_Comanda.CarregarRegistro(oMesa_Comanda.Identificacao, oMesa_Comanda.Loja, (oMesa_Comanda.ID_Tipo == 0 ? Globais.optTipo_Operacao.Mesa : Globais.optTipo_Operacao.Comanda));
+                            objDados = clsDB_Mesa_Comanda.CarregarRegistro(oMesa_Comanda.Identificacao, oMesa_Comanda.Loja, (oMesa_Comanda.ID_Tipo == 0 ? Globais.optTipo_Operacao.optTP_Mesa : Globais.optTipo_Operacao.optTP_Comanda));
                             if (objDados != null)
                             {
                                 Globais.Listagem_Pesquisa_Mesas_Comandas.Add(objDados);
