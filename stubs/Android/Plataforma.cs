@@ -93,7 +93,7 @@ namespace Android.Simulador
                 Thread.Sleep(25);
                 long iQuieto = Environment.TickCount64 - Ultima_Atividade;
                 if (Volatile.Read(ref Pendentes) > 0 || iQuieto < 250) continue;
-                if (Volatile.Read(ref Operacoes) == 0 || iQuieto > 2000 || Executar(fEsperando_Resposta)) return;
+                if (Volatile.Read(ref Operacoes) == 0 || iQuieto > 2000 || fEsperando_Resposta()) return;
             }
         }
     }

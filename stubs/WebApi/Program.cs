@@ -64,7 +64,7 @@ namespace WebApi
                 oDados.Lista("mesas_comandas", m => (string)m["Loja"] == loja && ((string)m["Identificacao"]).Contains(texto, StringComparison.OrdinalIgnoreCase) &&
                                                      (tipo == -1 || (long)m["ID_Tipo"] == (tipo == 0 ? 0 : 2)))));
 
-            oApp.MapPost("/api/pedidos_v3", async (HttpRequest oPedido, string sLoja, bool bGerar_Pre_Venda) =>
+            oApp.MapPost("/api/pedidos_v3", async (HttpRequest oPedido, string sLoja) =>
             {
                 JsonArray lPedidos = await Conteudo(oPedido);
                 if (lPedidos == null) return Results.BadRequest();
