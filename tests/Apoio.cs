@@ -106,8 +106,7 @@ namespace AppRest.Tests
         {
             if (Tela.StartsWith("# Configuração")) Fazer("type txtURL_WebAPI " + oServidor.Endereco, "tap cmdConfirmar");
             Fazer("type txtNome " + sNome, "type txtSenha " + sSenha, "tap cmdLogar", "wait Selecione a Empresa");
-            int iLinha = Linhas("lstEmpresas").FindIndex(l => l.EndsWith(sEmpresa)) + 1;
-            return Fazer("row lstEmpresas " + iLinha);
+            return Fazer("row lstEmpresas " + Linha("lstEmpresas", sEmpresa));
         }
 
         /// <summary>The rows a list shows, without their numbers.</summary>
