@@ -249,6 +249,13 @@ namespace AppRest.Tests
             oReserva.Quantidade("Picanha", 1);
             Assert.Contains("tool 1: Sincronizar_Pendente.png", oReserva.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido"));
             Assert.Equal("[]", oPraia.Obter("produtos_vendidos_v2/{token}/002/200/2"));
+
+            using var oAmbas = new Aparelho();
+            oAmbas.Entrar(oPraia, "Restaurante Centro");
+            oAmbas.Fazer("tap Mesas e Comandas", "tap Mesa", "type txtCodigo_Mesa_Comanda 6", "enter txtCodigo_Mesa_Comanda", "wait cmdConfirmar_Adicionar_Produtos");
+            oAmbas.Quantidade("Coca-Cola Lata", 1);
+            Assert.Contains("Pedido gravado e sincronizado com sucesso.", oAmbas.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido"));
+            Assert.StartsWith("# Mesa ou Comanda", oAmbas.Fazer("answer OK"));
         }
 
         [Fact]
@@ -348,7 +355,7 @@ namespace AppRest.Tests
             oAmbas.Entrar(oServidor, "Restaurante Praia");
             oAmbas.Fazer("tap Mesas e Comandas", "tap Mesa", "type txtCodigo_Mesa_Comanda 2", "enter txtCodigo_Mesa_Comanda", "wait cmdConfirmar_Adicionar_Produtos");
             oAmbas.Quantidade("Picanha", 1);
-            oAmbas.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido", "back");
+            oAmbas.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido");
             Assert.Contains("# Mesa ou Comanda\ntool 1: Sincronizar_Pendente.png", oAmbas.Tela);
             Assert.Contains("tool 1: Sincronizado.png", oAmbas.Fazer("tool 1", "answer Sim"));
             Assert.Contains("Picanha", oServidor.Obter("produtos_vendidos_v2/{token}/002/2/0"));

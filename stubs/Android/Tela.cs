@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -81,8 +82,20 @@ namespace Android.Simulador
                 };
                 oNavegacao.Popped += (s, e) => { e.Page.SendDisappearing(); oNavegacao.CurrentPage.SendAppearing(); };
                 oNavegacao.PoppedToRoot += (s, e) => oNavegacao.CurrentPage.SendAppearing();
+                var oControle = (INavigationPageController)oNavegacao;
+                oControle.PushRequested += (s, e) => e.Task = Transicao();
+                oControle.PopRequested += (s, e) => e.Task = Transicao();
+                oControle.PopToRootRequested += (s, e) => e.Task = Transicao();
             }
             foreach (Page oFilha in ((IElementController)oPagina).LogicalChildren.OfType<Page>()) Habilitar(oFilha);
+        }
+
+        /// <summary>As on the device, a push or pop ends after its transition, on a later turn of the main thread.</summary>
+        static Task<bool> Transicao()
+        {
+            var oFim = new TaskCompletionSource<bool>();
+            Principal.Enfileirar(() => oFim.SetResult(true));
+            return oFim.Task;
         }
 
         static Page Pagina_Mostrada()
