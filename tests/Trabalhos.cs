@@ -252,7 +252,8 @@ namespace AppRest.Tests
 
             using var oAmbas = new Aparelho();
             oAmbas.Entrar(oPraia, "Restaurante Centro");
-            oAmbas.Fazer("tap Mesas e Comandas", "tap Mesa", "type txtCodigo_Mesa_Comanda 6", "enter txtCodigo_Mesa_Comanda", "wait cmdConfirmar_Adicionar_Produtos");
+            oAmbas.Fazer("tap Mesas e Comandas");
+            oAmbas.Abrir("Mesa", "6");
             oAmbas.Quantidade("Coca-Cola Lata", 1);
             Assert.Contains("Pedido gravado e sincronizado com sucesso.", oAmbas.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido"));
             Assert.StartsWith("# Mesa ou Comanda", oAmbas.Fazer("answer OK"));
@@ -353,7 +354,8 @@ namespace AppRest.Tests
 
             using var oAmbas = new Aparelho(oAparelho.Home);
             oAmbas.Entrar(oServidor, "Restaurante Praia");
-            oAmbas.Fazer("tap Mesas e Comandas", "tap Mesa", "type txtCodigo_Mesa_Comanda 2", "enter txtCodigo_Mesa_Comanda", "wait cmdConfirmar_Adicionar_Produtos");
+            oAmbas.Fazer("tap Mesas e Comandas");
+            oAmbas.Abrir("Mesa", "2");
             oAmbas.Quantidade("Picanha", 1);
             oAmbas.Fazer("tap cmdConfirmar_Adicionar_Produtos", "tab Conferir", "tap cmdEnviar_Pedido");
             Assert.Contains("# Mesa ou Comanda\ntool 1: Sincronizar_Pendente.png", oAmbas.Tela);
