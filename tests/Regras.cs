@@ -86,6 +86,28 @@ namespace AppRest.Tests
         }
 
         [Fact]
+        public void Lembretes_E_Observacoes_E_Complementos_Do_Produto_Se_Alteram_E_Excluem_Pelo_ID()
+        {
+            Banco_Novo();
+            Globais.conexaoSQLite.CreateTable<clsDB_Lembretes>();
+            Globais.conexaoSQLite.CreateTable<clsDB_Produto_Observacao_Mesa>();
+            Globais.conexaoSQLite.CreateTable<clsDB_Produto_Complemento>();
+            clsDB_Lembretes.Inserir(new clsDB_Lembretes { ID = 1, Descricao_Lembrete = "Oferecer sobremesa" });
+            clsDB_Lembretes.Inserir(new clsDB_Lembretes { ID = 2, Descricao_Lembrete = "Oferecer café" });
+            clsDB_Lembretes.Alterar(new clsDB_Lembretes { ID = 1, Descricao_Lembrete = "Oferecer vinho" });
+            clsDB_Lembretes.Deletar(clsDB_Lembretes.CarregarRegistro(2));
+            Assert.Equal("Oferecer vinho", Assert.Single(clsDB_Lembretes.CarregarDados()).Descricao_Lembrete);
+
+            clsDB_Produto_Observacao_Mesa.Inserir(new clsDB_Produto_Observacao_Mesa { ID = 1, Descricao_Observacao_Mesa = "Mal Passada" });
+            clsDB_Produto_Observacao_Mesa.Alterar(new clsDB_Produto_Observacao_Mesa { ID = 1, Descricao_Observacao_Mesa = "Ao Ponto" });
+            Assert.Equal("Ao Ponto", clsDB_Produto_Observacao_Mesa.CarregarRegistro(1).Descricao_Observacao_Mesa);
+
+            clsDB_Produto_Complemento.Inserir(new clsDB_Produto_Complemento { ID = 1, Descricao_Produto_Complemento = "Farofa Extra" });
+            clsDB_Produto_Complemento.Alterar(new clsDB_Produto_Complemento { ID = 1, Descricao_Produto_Complemento = "Queijo Ralado" });
+            Assert.Equal("Queijo Ralado", clsDB_Produto_Complemento.CarregarRegistro(1).Descricao_Produto_Complemento);
+        }
+
+        [Fact]
         public async Task Sincronizacao_Marca_O_Pedido_Enviado_E_Guarda_O_Recusado()
         {
             Banco_Novo();
@@ -101,6 +123,7 @@ namespace AppRest.Tests
             Assert.Equal("Farofa Extra", Assert.Single(Assert.Single(Assert.Single(Globais.Listagem_Pedidos).Itens).Complementos).Descricao_Produto);
 
             Globais.URLBase_API = "http://" + oServidor.Endereco + "/outro";
+            await Assert.ThrowsAsync<Exception>(() => new clsSincronizacao().SincronizaValidacao_SAT(true));
             await new clsSincronizacao().SincronizaPedidos_Pendentes();
             Assert.Single(clsDB_Pedido.CarregarDados(true));
             Assert.Equal("Sincronizar_Pendente.png", Globais.imgSincronizar);

@@ -60,13 +60,16 @@ namespace AppRest.Tests
                 Assert.Equal(0, oBanco.ExecuteScalar<int>("select count(*) from clsDB_Usuario where ID = ?", 3));
             }
 
-            oAparelho.Fazer("type txtNome maria", "type txtSenha 456", "tap cmdLogar", "wait Selecione a Empresa");
+            oAparelho.Fazer("type txtNome maria", "type txtSenha m456", "tap cmdLogar", "wait Selecione a Empresa");
             Assert.Equal(new[] { "image: Restaurante.png | label: Restaurante Centro", "image: Restaurante.png | label: Restaurante Praia" }, oAparelho.Linhas("lstEmpresas"));
             using (var oBanco = new SQLite.SQLiteConnection(oAparelho.Banco))
             {
                 Assert.Equal(12, oBanco.ExecuteScalar<int>("select count(*) from clsDB_Produto"));
                 Assert.Equal(6, oBanco.ExecuteScalar<int>("select count(*) from clsDB_Produto_Observacao_Mesa"));
             }
+
+            using var oOutro = new Aparelho(oAparelho.Home);
+            Assert.Contains("Não foi encontrado nenhum usuário", oOutro.Fazer("type txtNome maria", "type txtSenha M456", "tap cmdLogar"));
         }
 
         [Fact]
@@ -125,6 +128,11 @@ namespace AppRest.Tests
             oAparelho.Fazer("answer OK", "type txtCodigo_Mesa_Comanda 777", "enter txtCodigo_Mesa_Comanda");
             Assert.StartsWith("# Comanda 777", oAparelho.Fazer("wait cmdConfirmar_Adicionar_Produtos"));
             Assert.DoesNotContain("\"777\"", oServidor.Obter("mesas_comandas/{token}/001"));
+            oAparelho.Fazer("back", "type txtCodigo_Mesa_Comanda  777", "enter txtCodigo_Mesa_Comanda", "wait cmdConfirmar_Adicionar_Produtos");
+            using (var oBanco = new SQLite.SQLiteConnection(oAparelho.Banco))
+            {
+                Assert.Equal(1, oBanco.ExecuteScalar<int>("select count(*) from clsDB_Mesa_Comanda where Identificacao = ?", "777"));
+            }
 
             using var oPraia = new Aparelho(oAparelho.Home);
             oPraia.Entrar(oServidor, "Restaurante Praia");
@@ -183,11 +191,11 @@ namespace AppRest.Tests
             oAparelho.Fazer("answer OK", "tap Acompanhamento", "row lstObservacoes 1", "row lstObservacoes 2");
             Assert.Contains("Você atingiu o limite", oAparelho.Fazer("row lstObservacoes 3"));
             oAparelho.Fazer("answer OK", "tab Complementos", "row lstComplementos 1", "tab Texto", "type txtTexto_Complementar sem sal", "tap cmdConfirmar_Texto_Complementar");
-            Assert.Contains("Picanha | label: Unitário: R$ 79,90 | label: Total: R$ 167,80 | label: Farofa Extra | label: Ponto: Mal Passada / Acompanhamento: Arroz / Fritas | label: sem sal", oAparelho.Tela);
+            Assert.Contains("Picanha | label: Unitário: R$ 79,90 | label: Total: R$ 167,80 | label: Farofa Extra | label: Acompanhamento: Arroz / Fritas / Ponto: Mal Passada | label: sem sal", oAparelho.Tela);
 
             Assert.Contains("Picanha | label: Unitário: R$ 79,90 | label: Total: R$ 0,00 | stepper: 0", oAparelho.Fazer("tap cmdConfirmar_Adicionar_Produtos"));
             oAparelho.Fazer("tab Conferir");
-            Assert.Equal("label: 2 x | label: (201) | label: Picanha | label: Unitário: R$ 79,90 | label: Total: R$ 167,80 | label: Farofa Extra | label: Ponto: Mal Passada / Acompanhamento: Arroz / Fritas | label: sem sal",
+            Assert.Equal("label: 2 x | label: (201) | label: Picanha | label: Unitário: R$ 79,90 | label: Total: R$ 167,80 | label: Farofa Extra | label: Acompanhamento: Arroz / Fritas / Ponto: Mal Passada | label: sem sal",
                          Assert.Single(oAparelho.Linhas("lstItens_Pedido_Atual")));
         }
 

@@ -150,7 +150,7 @@ namespace AppRest.Componentes {
                         else {
                             // Pesquisa a comanda.
                             oMesa_Comanda = AppRest.Regras.Globais.Listagem_Mesa_Comanda.Find(delegate(AppRest.Regras.clsDB_Mesa_Comanda f)
-                                            { return (f.Identificacao.ToUpper() == this.txtCodigo_Mesa_Comanda.Text.ToUpper())
+                                            { return (f.Identificacao.ToUpper() == this.txtCodigo_Mesa_Comanda.Text.Trim().ToUpper())
                                                         && (f.Loja == AppRest.Regras.Globais.Loja)
                                                         && (f.ID_Tipo == 2); });
                             // Validação se não encontrou.

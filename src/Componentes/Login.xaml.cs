@@ -67,7 +67,7 @@ namespace AppRest.Componentes
                 await BuscaUsuario();
 
                 oUsuario = Globais.Listagem_Usuarios.Find(f => f.Nome.ToUpper() == txtNome.Text.ToUpper().Trim() &
-                                                            f.Senha.ToUpper() == txtSenha.Text.ToUpper().Trim());
+                                                            f.Senha == txtSenha.Text.Trim());
 
                 if (oUsuario == null)
                 {
@@ -206,7 +206,7 @@ namespace AppRest.Componentes
             }
             catch (Exception ex)
             {
-                await DisplayAlert("ValbeDor", "Erro em [Sincronizar]:" + ex.Message.ToString(), "OK");
+                throw new Exception("Erro em [Sincronizar]:" + ex.Message.ToString());
             }
         }
 

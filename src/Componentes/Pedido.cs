@@ -128,6 +128,10 @@ namespace AppRest.Componentes
                     await oSincronizacao.SincronizaProdutos(null);
 
                     Device.BeginInvokeOnMainThread(() => {                        
+                        // Another tab shown meanwhile has already removed the sync button, and the
+                        // total tab reloads when it is shown again.
+                        if (this.CurrentPage != pgPedido_Total) return;
+
                         // The sync button is removed and added back in its place.
                         ToolbarItems.RemoveAt(0);
 
@@ -1036,8 +1040,6 @@ namespace AppRest.Componentes
 
             try
             {
-                oPedido_Total.Itens.Clear();
-
                 await Verifica_Conexao_Internet();
                 
                 if (Globais.bOnline)
@@ -1071,7 +1073,10 @@ namespace AppRest.Componentes
                 }
 
                 // Sold products from the server come first, then local pending orders, newest
-                // first.
+                // first. The list is cleared only now, after the awaits, so that two loads that
+                // overlap do not both append to it.
+                oPedido_Total.Itens.Clear();
+
                 oLista_Produtos_Vendidos = new List<clsDB_Produto_Vendido>();
                 oLista_Produtos_Vendidos = Globais.Listagem_Produtos_Vendidos.FindAll(p => p.Loja == Globais.Loja & p.Identificacao == oPedido_Atual.Identificacao_Mesa_Comanda & p.ID_Tipo == oPedido_Atual.ID_Tipo_Mesa_Comanda);
 

@@ -567,7 +567,9 @@ namespace AppRest.Componentes
 
             try
             {
-                foreach(clsDB_Pedido_Itens_Complementos oRegistro in oItem_Atual.Complementos)
+                // Notes of one type are taken together, types in the order they first appear, so a
+                // note never follows another type's line without its own label.
+                foreach(clsDB_Pedido_Itens_Complementos oRegistro in oItem_Atual.Complementos.GroupBy(f => f.Descricao_Tipo_Observacao_Complemento).SelectMany(g => g))
                 {
                     // Add-on rows carry -1 as their note id, so only note rows reach this block.
                     if(oRegistro.ID_Observacao_Complemento > 0)

@@ -79,6 +79,10 @@ namespace AppRest.Componentes
                     {
                         await oSincronizacao.SincronizaPesquisar_Mesas_Comandas(sTexto_Busca, iTipo_Operacao);
 
+                        // A reply for a text that has since been changed is dropped, so a slower
+                        // earlier search cannot overwrite the list.
+                        if (sTexto_Busca != txtPesquisa.Text) return;
+
                         // The results come from a global list filled by
                         // SincronizaPesquisar_Mesas_Comandas, so that call must finish before this
                         // read.
@@ -151,8 +155,8 @@ namespace AppRest.Componentes
         }
 
         /// <summary>
-        /// Every keystroke starts a separate online search, and earlier searches are not cancelled,
-        /// so a slower earlier reply can overwrite the list last.
+        /// Every keystroke starts a separate online search; earlier searches are not cancelled, but
+        /// their replies are dropped once the text has changed.
         /// </summary>
         private async void txtPesquisa_TextChanged(object sender, TextChangedEventArgs e)
         {

@@ -5,10 +5,11 @@ using SQLite.Net.Attributes;
 namespace AppRest.Regras
 {
     /// <summary>
-    /// Reminder text row, whose ID carries no PrimaryKey attribute.
+    /// Reminder text row, keyed by its ID.
     /// </summary>
     public class clsDB_Lembretes
     {
+        [PrimaryKey]
         public long ID { get; set; }
         public string Descricao_Lembrete { get; set; }
 

@@ -5,10 +5,10 @@ using System.Linq;
 
 namespace AppRest.Regras {
     /// <summary>
-    /// Has no PrimaryKey attribute on ID, so Alterar, Deletar and lookups by key rely on how
-    /// SQLite.Net maps a table without one.
+    /// Keyed by ID, which Alterar and Deletar use.
     /// </summary>
     public class clsDB_Produto_Complemento {
+        [PrimaryKey]
         public Int64 ID { get; set; }
         public Int64 ID_Produto { get; set; }
         public Int64 ID_Produto_Complemento { get; set; }

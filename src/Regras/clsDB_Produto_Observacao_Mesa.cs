@@ -9,6 +9,7 @@ namespace AppRest.Regras {
     /// they can be read without a join.
     /// </summary>
     public class clsDB_Produto_Observacao_Mesa {
+        [PrimaryKey]
         public Int64 ID { get; set; }
         public Int64 ID_Produto { get; set; }
         public Int64 ID_Observacao_Mesa { get; set; }

@@ -222,7 +222,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Grupos_Subgrupos.Alterar(oGrupo_Subgrupo);
-                            Globais.Listagem_Grupos_Subgrupos.Remove(oGrupo_Subgrupo);
+                            Globais.Listagem_Grupos_Subgrupos.Remove(objDados);
                             Globais.Listagem_Grupos_Subgrupos.Add(oGrupo_Subgrupo);
                         }
                     }
@@ -282,7 +282,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Produto.Alterar(oProduto);
-                            Globais.Listagem_Produtos.Remove(oProduto);
+                            Globais.Listagem_Produtos.Remove(objDados);
                             Globais.Listagem_Produtos.Add(oProduto);
                         }
                     }
@@ -339,7 +339,7 @@ namespace AppRest.Regras
                         .Replace("]\"", "]"));
                     foreach (var oMesa_Comanda in ListaRetorno)
                     {
-                        objDados = Globais.Listagem_Mesa_Comanda.Find(f => f.Identificacao == oMesa_Comanda.Identificacao & f.ID_Tipo == oMesa_Comanda.ID_Tipo);
+                        objDados = Globais.Listagem_Mesa_Comanda.Find(f => f.Loja == oMesa_Comanda.Loja & f.Identificacao == oMesa_Comanda.Identificacao & f.ID_Tipo == oMesa_Comanda.ID_Tipo);
                         if (objDados == null)
                         {
                             clsDB_Mesa_Comanda.Inserir(oMesa_Comanda);
@@ -348,7 +348,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Mesa_Comanda.Alterar(oMesa_Comanda);
-                            Globais.Listagem_Mesa_Comanda.Remove(oMesa_Comanda);
+                            Globais.Listagem_Mesa_Comanda.Remove(objDados);
                             Globais.Listagem_Mesa_Comanda.Add(oMesa_Comanda);
                         }
                     }
@@ -594,6 +594,12 @@ namespace AppRest.Regras
                         Globais.bOnline = true;
                     }
                 }
+                else
+                {
+                    // An error status is taken as a closed register; the catch below throws or
+                    // marks the app offline.
+                    throw new Exception("O caixa encontra-se fechado! Sendo assim, não será possível efetuar a venda.");
+                }
             }
             catch (Exception)
             {
@@ -786,7 +792,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Tabela_Preco.Alterar(oTabela_Preco);
-                            Globais.Listagem_Tabelas_Preco.Remove(oTabela_Preco);
+                            Globais.Listagem_Tabelas_Preco.Remove(objDados);
                             Globais.Listagem_Tabelas_Preco.Add(oTabela_Preco);
                         }
                     }
@@ -843,7 +849,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Lembretes.Alterar(oLembrete);
-                            Globais.Listagem_Lembretes.Remove(oLembrete);
+                            Globais.Listagem_Lembretes.Remove(objDados);
                             Globais.Listagem_Lembretes.Add(oLembrete);
                         }
                     }
@@ -900,7 +906,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Parametros_Loja.Alterar(oParametros_Loja);
-                            Globais.Listagem_Parametros_Loja.Remove(oParametros_Loja);
+                            Globais.Listagem_Parametros_Loja.Remove(objDados);
                             Globais.Listagem_Parametros_Loja.Add(oParametros_Loja);
                         }
                     }
@@ -957,7 +963,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Tipo_Observacao.Alterar(oTipo_Observacao);
-                            Globais.Listagem_Tipos_Observacoes.Remove(oTipo_Observacao);
+                            Globais.Listagem_Tipos_Observacoes.Remove(objDados);
                             Globais.Listagem_Tipos_Observacoes.Add(oTipo_Observacao);
                         }
                     }
@@ -1014,7 +1020,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Produto_Complemento.Alterar(oProduto_Complemento);
-                            Globais.Listagem_Produtos_Complementos.Remove(oProduto_Complemento);
+                            Globais.Listagem_Produtos_Complementos.Remove(objDados);
                             Globais.Listagem_Produtos_Complementos.Add(oProduto_Complemento);
                         }
                     }
@@ -1071,7 +1077,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Produto_Observacao_Mesa.Alterar(oProduto_Observacao);
-                            Globais.Listagem_Produtos_Observacoes.Remove(oProduto_Observacao);
+                            Globais.Listagem_Produtos_Observacoes.Remove(objDados);
                             Globais.Listagem_Produtos_Observacoes.Add(oProduto_Observacao);
                         }
                     }
@@ -1128,7 +1134,7 @@ namespace AppRest.Regras
                         else
                         {
                             clsDB_Feriado.Alterar(oFeriado);
-                            Globais.Listagem_Feriados.Remove(oFeriado);
+                            Globais.Listagem_Feriados.Remove(objDados);
                             Globais.Listagem_Feriados.Add(oFeriado);
                         }
                     }
@@ -1293,7 +1299,7 @@ namespace AppRest.Regras
                             else
                             {
                                 clsDB_Localizacoes.Alterar(oLocalizacao);
-                                Globais.Listagem_Localizacoes.Remove(oLocalizacao);
+                                Globais.Listagem_Localizacoes.Remove(objDados);
                                 Globais.Listagem_Localizacoes.Add(oLocalizacao);
                             }
                         }

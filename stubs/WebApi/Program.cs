@@ -28,7 +28,7 @@ namespace WebApi
             oApp.MapGet("/", () => Results.Ok());
             oApp.MapGet("/api/Internet/{token}", (string token) => Responder(token, () => Results.Ok()));
             oApp.MapGet("/api/usuarios/{token}/{nome}/{senha}", (string token, string nome, string senha) => Responder(token, () =>
-                oDados.Lista("usuarios", u => Igual(u["Nome"], nome) && Igual(u["Senha"], senha))));
+                oDados.Lista("usuarios", u => Igual(u["Nome"], nome) && (string)u["Senha"] == senha)));
             oApp.MapGet("/api/empresas_v2/{token}/{idUsuario}", (string token, long idUsuario) => Responder(token, () =>
                 oDados.Lista("empresas", e => oDados.Existe("usuarios_empresas", a => (long)a["ID_Usuario"] == idUsuario && (long)a["ID_Empresa"] == (long)e["ID"]))));
             oApp.MapGet("/api/grupos_subgrupos_v4/{token}/{idVendedor}/{idEmpresa}", (string token, long idVendedor, long idEmpresa) => Responder(token, () =>
